@@ -1,0 +1,7 @@
+namespace IPCommunicator
+{
+    internal class Constants
+    {
+        internal const int ChunkSize = 4096;
+    }
+}

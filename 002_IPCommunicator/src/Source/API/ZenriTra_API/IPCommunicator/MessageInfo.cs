@@ -1,0 +1,8 @@
+namespace IPCommunicator.Models
+{
+    public class MessageInfo
+    {
+        public string Data { get; set; }
+        public string Header { get; set; }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using ConfigManager.ConfigEntities;
+
+namespace NetConnectors.Configuration
+{
+    /// <summary>
+    /// Represents an object that contains info about runtime config changes
+    /// </summary>
+    public class ConfigChnagedArgs : EventArgs
+    {
+        public ConfigChnagedArgs(IEnumerable<ConnectionConfig> connectionConfigs)
+        {
+            ConnectionConfigs = connectionConfigs;
+        }
+
+        /// <summary>
+        /// Changed rabbitMQ connection params
+        /// </summary>
+        public IEnumerable<ConnectionConfig> ConnectionConfigs { get; private set; }
+    }
+}

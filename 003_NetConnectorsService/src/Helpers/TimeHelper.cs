@@ -1,0 +1,13 @@
+using System;
+using NetConnectors.Interfaces;
+
+namespace NetConnectors.Helpers
+{
+	internal class TimeHelper : ITimeHelper
+	{
+		public string GetCurrentTimeString()
+		{
+			return DateTime.Now.ToString("yyyy-MM-dd'T'HH\\:mm\\:ss.fffzz00");
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace NetConnectors.Communication.Enums
+{
+    public enum BroadcastResultType
+    {
+        Ok,
+        Error
+    }
+}

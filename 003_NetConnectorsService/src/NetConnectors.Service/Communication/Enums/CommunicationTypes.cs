@@ -1,0 +1,8 @@
+namespace NetConnectors.Communication.Enums
+{
+    public enum CommunicationTypes
+    {
+        BroadcastDashboard = 1,
+        Data = 2
+    }
+}

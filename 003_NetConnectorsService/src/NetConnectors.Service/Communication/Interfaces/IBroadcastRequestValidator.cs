@@ -1,0 +1,7 @@
+namespace NetConnectors.Communication.Interfaces
+{
+    public interface IBroadcastRequestValidator
+    {
+        BroadcastRequestValidationResult ValidateRequest(string jsonString);
+    }
+}

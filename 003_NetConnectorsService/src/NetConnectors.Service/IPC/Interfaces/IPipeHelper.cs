@@ -1,0 +1,7 @@
+namespace NetConnectors.IPC.Interfaces 
+{
+    public interface IPipeHelper
+    {
+        string CreatePipeName();
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using ConfigManager.ConfigEntities;
+using NetConnectors.Configuration;
+
+namespace NetConnectors.Interfaces
+{
+    public interface IConfigManager
+    {
+        event EventHandler<ConfigChnagedArgs> OnConfigChanged;
+
+        void ManualDispose();
+
+        IEnumerable<ConnectionConfig> GetConnectionConfigs();
+    }
+}

@@ -1,0 +1,9 @@
+using Autofac;
+
+namespace NetConnectors.Interfaces
+{
+    public interface IContainerBuilder
+    {
+        IContainer Create();
+    }
+}

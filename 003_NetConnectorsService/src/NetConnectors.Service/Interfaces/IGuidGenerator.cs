@@ -1,0 +1,7 @@
+namespace NetConnectors.Interfaces
+{
+    public interface IGuidGenerator
+    {
+        string GenerateGuidAsString();
+    }
+}
