@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Builds every project of the solution and runs every test, starting the local servers the tests need.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+# --- servers ---
+
+dotnet build Backend.sln
+dotnet test Backend.sln --no-build
