@@ -4,6 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 # --- servers ---
+001_ADHelperCmdlet/tests/slapd/start-slapd.sh
 
 dotnet build Backend.sln
 dotnet test Backend.sln --no-build
