@@ -5,7 +5,6 @@ using NetConnectors.Configuration;
 using NetConnectors.Helpers;
 using NetConnectors.Interfaces;
 using SharedModels.Enums;
-using SharedModels.ManagedObjects;
 using System;
 using System.Threading;
 using CryptCmdlet.Workers;

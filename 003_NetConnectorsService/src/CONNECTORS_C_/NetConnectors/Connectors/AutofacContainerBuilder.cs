@@ -10,7 +10,6 @@ using IPCommunicator;
 using IPCommunicator.Interfaces;
 using LogCmdlet;
 using LogCmdlet.API;
-using LogCmdlet.API.Entities;
 using LogCmdlet.API.Interfaces;
 using LogCmdlet.API.Workers;
 using LogCmdlet.Helpers;
@@ -30,8 +29,6 @@ using NetConnectors.IPC;
 using NetConnectors.IPC.Interfaces;
 using SharedModels.Helpers;
 using SharedModels.LogModel.Interfaces;
-using SharedModels.Listeners;
-using SharedModels.ManagedObjects;
 using SharedModels.Providers;
 
 namespace NetConnectors

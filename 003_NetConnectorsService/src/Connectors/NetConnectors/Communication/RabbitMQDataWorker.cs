@@ -4,7 +4,6 @@ using Autofac;
 using LogCmdlet.API.Interfaces;
 using NetConnectors.Communication.Interfaces;
 using NetConnectors.Helpers;
-using NetConnectors.IPC.Constants;
 using NetConnectors.IPC.Interfaces;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

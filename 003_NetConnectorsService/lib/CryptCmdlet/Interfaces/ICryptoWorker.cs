@@ -1,0 +1,6 @@
+namespace CryptCmdlet.Interfaces
+{
+    public interface ICryptoWorker
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using CryptCmdlet.Interfaces;
+
+namespace CryptCmdlet.Workers
+{
+    public class DPAIPWorker : ICryptoWorker
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace LogCmdlet.API.Interfaces
+{
+    public interface ILogDBPathResolver
+    {
+    }
+}

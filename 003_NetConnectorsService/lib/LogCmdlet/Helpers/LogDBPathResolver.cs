@@ -1,0 +1,8 @@
+using LogCmdlet.API.Interfaces;
+
+namespace LogCmdlet.Helpers
+{
+    public class LogDBPathResolver : ILogDBPathResolver
+    {
+    }
+}

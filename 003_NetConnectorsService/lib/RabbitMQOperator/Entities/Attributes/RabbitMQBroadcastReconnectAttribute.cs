@@ -1,0 +1,12 @@
+using System;
+
+namespace RabbitMQOperator.Entities.Attributes
+{
+    /// <summary>
+    /// Marks a connection parameter whose change needs a new broadcast receiver connection
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class RabbitMQBroadcastReconnectAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace RabbitMQOperator.Interfaces
+{
+    public interface ISender : IDisposable
+    {
+        Task SendRequest(string message);
+    }
+}

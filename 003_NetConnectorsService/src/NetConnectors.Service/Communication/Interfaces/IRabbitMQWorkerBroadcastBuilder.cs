@@ -1,0 +1,6 @@
+namespace NetConnectors.Communication.Interfaces
+{
+    public interface IRabbitMQWorkerBroadcastBuilder : IRabbitMQWorkerBuilderGeneric<IRabbitMQWorker>
+    {
+    }
+}
