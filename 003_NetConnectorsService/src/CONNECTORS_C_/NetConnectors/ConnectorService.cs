@@ -133,6 +133,7 @@ namespace NetConnectors
                 var configManager = scope.Resolve<IConfigManager>();
                 var connectionConfigs = configManager.GetConnectionConfigs();
 
+                configManager.OnConfigChanged -= OnConnectionsConfigChanged;
                 configManager.OnConfigChanged += OnConnectionsConfigChanged;
 
                 var connectionsParamsBuilder = scope.Resolve<IRabbitMQConnectionParamsBuilder>();
