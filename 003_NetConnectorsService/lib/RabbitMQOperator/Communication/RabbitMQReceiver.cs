@@ -38,43 +38,39 @@ namespace RabbitMQOperator.Communication
 
         public Task RunAsync()
         {
-            return Task.Run(() =>
+            _connection = RabbitMQConnectionFactory.Create(_connectionParams);
+            _connection.ConnectionShutdown += (sender, e) => OnInfo?.Invoke(this, $"Connection closed: {e.ReplyCode} {e.ReplyText}");
+            _connection.CallbackException += (sender, e) => OnError?.Invoke(this, e.Exception.ToString());
+            _channel = _connection.CreateModel();
+
+            string queueName;
+            if (_communicationType == CommunicationType.Request)
             {
-                _connection = RabbitMQConnectionFactory.Create(_connectionParams);
-                _connection.ConnectionShutdown += (sender, e) => OnInfo?.Invoke(this, $"Connection closed: {e.ReplyCode} {e.ReplyText}");
-                _connection.CallbackException += (sender, e) => OnError?.Invoke(this, e.Exception.ToString());
-                _channel = _connection.CreateModel();
+                _channel.ExchangeDeclare(Constants.BroadcastExchangeName, ExchangeType.Fanout, durable: true);
+                queueName = _channel.QueueDeclare().QueueName;
+                _channel.QueueBind(queueName, Constants.BroadcastExchangeName, string.Empty);
+            }
+            else
+            {
+                queueName = _channel.QueueDeclare(_connectionParams.ReceiveQueueName, durable: true, exclusive: false,
+                    autoDelete: false, arguments: GetQueueArguments(_connectionParams)).QueueName;
+                _channel.BasicQos(0, _connectionParams.Concurrency, false);
+            }
 
-                string queueName;
-                if (_communicationType == CommunicationType.Request)
-                {
-                    _channel.ExchangeDeclare(Constants.BroadcastExchangeName, ExchangeType.Fanout, durable: true);
-                    queueName = _channel.QueueDeclare().QueueName;
-                    _channel.QueueBind(queueName, Constants.BroadcastExchangeName, string.Empty);
-                }
-                else
-                {
-                    queueName = _channel.QueueDeclare(_connectionParams.ReceiveQueueName, durable: true, exclusive: false,
-                        autoDelete: false, arguments: GetQueueArguments(_connectionParams)).QueueName;
-                    _channel.BasicQos(0, _connectionParams.Concurrency, false);
-                }
+            var consumer = new EventingBasicConsumer(_channel);
+            consumer.Received += Consumer_Received;
+            consumer.Shutdown += (sender, e) => OnInfo?.Invoke(this, $"Consumer of '{queueName}' stopped: {e.ReplyText}");
+            _channel.BasicConsume(queueName, autoAck: false, consumer: consumer);
 
-                var consumer = new EventingBasicConsumer(_channel);
-                consumer.Received += Consumer_Received;
-                consumer.Shutdown += (sender, e) => OnInfo?.Invoke(this, $"Consumer of '{queueName}' stopped: {e.ReplyText}");
-                _channel.BasicConsume(queueName, autoAck: false, consumer: consumer);
-
-                OnInfo?.Invoke(this, $"Consuming '{queueName}' at '{_connectionParams.BrokerHost}'");
-            });
+            OnInfo?.Invoke(this, $"Consuming '{queueName}' at '{_connectionParams.BrokerHost}'");
+            return Task.CompletedTask;
         }
 
         public Task DisconnectAsync()
         {
-            return Task.Run(() =>
-            {
-                _channel?.Close();
-                _connection?.Close();
-            });
+            _channel?.Close();
+            _connection?.Close();
+            return Task.CompletedTask;
         }
 
         public ValueTask DisposeAsync()

@@ -31,24 +31,23 @@ namespace RabbitMQOperator.Communication
 
         public Task SendRequest(string message)
         {
-            return Task.Run(() =>
+            lock (this)
             {
-                lock (this)
+                if (_channel == null)
                 {
-                    if (_channel == null)
-                    {
-                        _connection = RabbitMQConnectionFactory.Create(_connectionParams);
-                        _channel = _connection.CreateModel();
-                        _channel.QueueDeclare(_queueName, durable: true, exclusive: false, autoDelete: false, arguments: _queueArguments);
-                    }
-
-                    var properties = _channel.CreateBasicProperties();
-                    properties.Persistent = true;
-                    properties.ContentType = "application/json";
-                    _channel.BasicPublish(string.Empty, _queueName, properties, Encoding.UTF8.GetBytes(message));
-                    _logManager?.WriteDBLog((int)LogLevel.Debug, $"Message sent to '{_queueName}'", GetType().Name);
+                    _connection = RabbitMQConnectionFactory.Create(_connectionParams);
+                    _channel = _connection.CreateModel();
+                    _channel.QueueDeclare(_queueName, durable: true, exclusive: false, autoDelete: false, arguments: _queueArguments);
                 }
-            });
+
+                var properties = _channel.CreateBasicProperties();
+                properties.Persistent = true;
+                properties.ContentType = "application/json";
+                _channel.BasicPublish(string.Empty, _queueName, properties, Encoding.UTF8.GetBytes(message));
+                _logManager?.WriteDBLog((int)LogLevel.Debug, $"Message sent to '{_queueName}'", GetType().Name);
+            }
+
+            return Task.CompletedTask;
         }
 
         public void Dispose()
