@@ -36,6 +36,8 @@ namespace NetConnectors.Tests
 
         public ConnectorServiceTests()
         {
+            // Mono adds pool threads slowly, while the service blocks pool threads on broker work the way .NET Framework allows
+            ThreadPool.SetMinThreads(16, 16);
             _channel = _connection.CreateModel();
             _channel.QueueDeclare(Broadcast.BroadcastResponseQueueName, true, false, false, null);
         }
@@ -61,8 +63,7 @@ namespace NetConnectors.Tests
             Assert.Equal("FAILURE", (string)response["status"]);
             Assert.Equal("The request names no operation to run", (string)response["errorMessages"][0]);
 
-            StopService();
-            Assert.Equal(0u, _channel.QueueDeclarePassive(queue).MessageCount);
+            AssertAcked(queue);
         }
 
         [Fact]
@@ -75,8 +76,7 @@ namespace NetConnectors.Tests
             var response = Receive(queue + ".responses");
             Assert.Equal("FAILURE", (string)response["status"]);
             Assert.StartsWith("The 'requestID' property not exist", (string)response["errorMessages"][0]);
-            StopService();
-            Assert.Equal(0u, _channel.QueueDeclarePassive(queue).MessageCount);
+            AssertAcked(queue);
         }
 
         [Fact]
@@ -250,6 +250,12 @@ namespace NetConnectors.Tests
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "Timed out");
                 Thread.Sleep(100);
             }
+        }
+
+        private void AssertAcked(string queue)
+        {
+            WaitFor(() => Rabbitmqctl("-q --no-table-headers list_queues name messages_unacknowledged").Contains(queue + "\t0"));
+            Assert.Equal(0u, _channel.QueueDeclarePassive(queue).MessageCount);
         }
 
         private static string[] Rabbitmqctl(string arguments)

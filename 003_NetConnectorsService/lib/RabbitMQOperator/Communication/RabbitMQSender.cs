@@ -19,6 +19,7 @@ namespace RabbitMQOperator.Communication
         private readonly string _queueName;
         private readonly IDictionary<string, object> _queueArguments;
         private IConnection _connection;
+        private readonly object _lock = new object();
         private IModel _channel;
 
         protected RabbitMQSender(RabbitMQConnectionParams connectionParams, ILogManager logManager, string queueName, IDictionary<string, object> queueArguments)
@@ -31,7 +32,7 @@ namespace RabbitMQOperator.Communication
 
         public Task SendRequest(string message)
         {
-            lock (this)
+            lock (_lock)
             {
                 if (_channel == null)
                 {
@@ -52,7 +53,7 @@ namespace RabbitMQOperator.Communication
 
         public void Dispose()
         {
-            lock (this)
+            lock (_lock)
             {
                 _channel?.Dispose();
                 _connection?.Dispose();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using LogCmdlet.API.Interfaces;
@@ -29,7 +30,7 @@ namespace RabbitMQOperator.Workers
         public IEnumerable<string> Build(PowerShellExecutionResult executionResult, RequestParams requestParams, string operation)
         {
             var objects = executionResult.Objects ?? new List<object>();
-            var batchSize = _batchSize == 0 ? System.Math.Max(objects.Count, 1) : (int)_batchSize;
+            var batchSize = _batchSize == 0 ? Math.Max(objects.Count, 1) : (int)_batchSize;
             var status = executionResult.ErrorMessages.Count == 0 ? SuccessStatus : FailureStatus;
             var messages = new List<string>();
 
