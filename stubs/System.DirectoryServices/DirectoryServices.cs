@@ -15,12 +15,13 @@ namespace System.DirectoryServices
         Encryption = 2,
     }
 
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         private readonly string path;
         private readonly string username;
         private readonly string password;
         private readonly AuthenticationTypes authenticationType;
+        private LdapConnection connection;
 
         public DirectoryEntry(string path, string username, string password)
             : this(path, username, password, AuthenticationTypes.Secure)
@@ -35,7 +36,7 @@ namespace System.DirectoryServices
             this.authenticationType = authenticationType;
         }
 
-        // Binds "LDAP://host[:port][/...]" as the entry's user (LDAPS when Encryption is asked for) and returns the bound connection.
+        // Binds "LDAP://host[:port][/...]" as the entry's user (LDAPS when Encryption is asked for) and returns the bound connection, which Dispose closes.
         public object NativeObject
         {
             get
@@ -50,7 +51,7 @@ namespace System.DirectoryServices
                 try
                 {
                     connection.Bind();
-                    return connection;
+                    return this.connection = connection;
                 }
                 catch (LdapException exception) when (exception.ErrorCode < 81)
                 {
@@ -59,6 +60,13 @@ namespace System.DirectoryServices
                     throw new DirectoryServicesCOMException($"{exception.ErrorCode}: {exception.Message} {exception.ServerErrorMessage}".TrimEnd(), exception);
                 }
             }
+        }
+
+        // Closes the bound connection, as disposing an ADSI entry releases its bind.
+        public void Dispose()
+        {
+            this.connection?.Dispose();
+            this.connection = null;
         }
     }
 

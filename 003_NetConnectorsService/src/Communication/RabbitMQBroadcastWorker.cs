@@ -353,7 +353,7 @@ namespace NetConnectors.Communication
         private void WriteBroadcastLog(LogLevel logLevel, string message, string methodName = null, string requestID = null, bool writeToAllLogs = false)
         {
             if (_isDisposed) { return; }
-            if (!_rabbitMQConnectionParams.IsStatusLogEnabled) { return; }
+            if (!writeToAllLogs && !_rabbitMQConnectionParams.IsStatusLogEnabled) { return; }
             if (string.IsNullOrWhiteSpace(message)) { return; }
 
             methodName ??= ReflectionHelper.GetFullMethodName(2);

@@ -39,18 +39,18 @@ namespace NetConnectors.Communication
                     ILogProvider logProvider = scope.Resolve<ILogProvider>();
                     foreach (List<IRabbitMQConnectionContext> containers in _dataWorkers.Values)
                     {
-                        try
+                        // Iterate through the containers and check the connection
+                        foreach (var container in containers)
                         {
-                            // Iterate through the containers and check the connection
-                            foreach (var container in containers)
+                            try
                             {
                                 container.CheckConnection();
                             }
-                        }
-                        catch (Exception ex)
-                        {
-                            string message = $"Error checking connection for worker: {ex.ToString()}";
-                            logProvider.WriteLog(message, 3, null, null, null);
+                            catch (Exception ex)
+                            {
+                                string message = $"Error checking connection for worker: {ex.ToString()}";
+                                logProvider.WriteLog(message, 3, null, null, null);
+                            }
                         }
                     }
                 }

@@ -47,6 +47,10 @@ namespace NetConnectors.Communication
             }
             lock (_lockRabbitMQHostsObject)
             {
+                if (_isDisposed)
+                {
+                    return;
+                }
                 //Find rabbitmq hosts that are not included in the current connection params and remove it
                 var rabbitMQHostsKeysFromconnectionParams = connectionParams.Select(c => c.BrokerHost);
                 var removeConnectionHosts = _rabbitMQHosts.Select(h => h.Host)
@@ -115,9 +119,9 @@ namespace NetConnectors.Communication
                 }
                 _rabbitMQHosts?.Clear();
                 _rabbitMQHosts = null;
+                _isDisposed = true;
             }
             _container = null;
-            _isDisposed = true;            
         }
     }
 }

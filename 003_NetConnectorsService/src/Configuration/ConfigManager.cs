@@ -40,6 +40,8 @@ namespace NetConnectors.Configuration
                 return;
             }
 
+            _configInstance.OnDebugLog -= Config_OnDebugLog;
+            _configInstance.OnConfigError -= Config_OnConfigError;
             _container = null;
             _configInstance = null;
             _isDisposed = true;
@@ -280,6 +282,11 @@ namespace NetConnectors.Configuration
 
         private void LogLevelChanged(int newLogLevel)
         {
+            if (_isDisposed)
+            {
+                return;
+            }
+
             using (var scope = _container.BeginLifetimeScope())
             using (var logManager = LogHelper.GetLogger(scope))
             {

@@ -7,7 +7,7 @@ namespace NetConnectors.Helpers
 	{
 		public string GetCurrentTimeString()
 		{
-			return DateTime.Now.ToString("yyyy-MM-dd'T'HH\\:mm\\:ss.fffzz00");
+			return DateTime.Now.ToString("yyyy-MM-dd'T'HH\\:mm\\:ss.fffzzz");
 		}
 	}
 }

@@ -62,7 +62,7 @@ namespace Libraries.Tests
         };
 
         [Fact]
-        public async Task Receiver_DeliversMessageWithProperties_NAckRedelivers_AckRemoves()
+        public async Task Receiver_DeliversMessageWithProperties_NAckOrThrowingHandlerRedelivers_AckRemoves()
         {
             var connectionParams = NewParams();
             var deliveries = new List<ReceiveMessageArgs>();
@@ -74,6 +74,10 @@ namespace Libraries.Tests
                 if (deliveries.Count == 1)
                 {
                     e.NAck();
+                }
+                else if (deliveries.Count == 2)
+                {
+                    throw new InvalidOperationException("handler failed before settling the message");
                 }
                 else
                 {
@@ -94,7 +98,7 @@ namespace Libraries.Tests
             await receiver.DisconnectAsync();
             await receiver.DisposeAsync();
 
-            Assert.Equal(2, deliveries.Count);
+            Assert.Equal(3, deliveries.Count);
             foreach (var e in deliveries)
             {
                 Assert.Equal(@"{""name"":""Zoë""}", e.Message);

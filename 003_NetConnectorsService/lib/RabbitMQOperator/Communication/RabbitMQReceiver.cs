@@ -101,6 +101,7 @@ namespace RabbitMQOperator.Communication
 
             _logManager?.WriteDBLog((int)LogLevel.Debug, $"Message {e.DeliveryTag} received from '{e.RoutingKey}'", nameof(RabbitMQReceiver));
 
+            var settled = false;
             try
             {
                 OnRequestReceived?.Invoke(this, new ReceiveMessageArgs(
@@ -109,12 +110,17 @@ namespace RabbitMQOperator.Communication
                     properties.Type,
                     properties.CorrelationId,
                     operation is byte[] bytes ? Encoding.UTF8.GetString(bytes) : operation?.ToString(),
-                    () => channel.BasicAck(e.DeliveryTag, false),
-                    () => channel.BasicNack(e.DeliveryTag, false, true)));
+                    () => { settled = true; channel.BasicAck(e.DeliveryTag, false); },
+                    () => { settled = true; channel.BasicNack(e.DeliveryTag, false, true); }));
             }
             catch (Exception exception)
             {
                 OnError?.Invoke(this, exception.ToString());
+                // A handler that failed before settling the message puts it back, as its NAck would
+                if (!settled)
+                {
+                    channel.BasicNack(e.DeliveryTag, false, true);
+                }
             }
         }
     }

@@ -100,7 +100,11 @@ namespace ADHelperCmdlet
                     directoryEntity = new DirectoryEntry(serverAddress, username, passwrod);
                 }
 
-                object nativeObject = directoryEntity.NativeObject;
+                using (directoryEntity)
+                {
+                    object nativeObject = directoryEntity.NativeObject;
+                }
+
                 return true;
             }
             catch (DirectoryServicesCOMException comException)
