@@ -137,8 +137,8 @@ namespace NetConnectors
 			builder.RegisterType<BroadcastRequestValidator>()
 				.As<IBroadcastRequestValidator>().InstancePerDependency();
 
-			// Registering DPAIPWorker
-			builder.RegisterType<DPAIPWorker>().As<ICryptoWorker>().InstancePerDependency();
+			// Registering DPAPIWorker
+			builder.RegisterType<DPAPIWorker>().As<ICryptoWorker>().InstancePerDependency();
 
 			// Registering Crypt
 			builder.Register(c => new SymmetricCrypt(c.Resolve<ICryptoWorker>())).InstancePerDependency();

@@ -158,7 +158,7 @@ namespace NetConnectors
         #endregion
 
         #region Event handlers
-        private void OnConnectionsConfigChanged(object sender, ConfigChnagedArgs e)
+        private void OnConnectionsConfigChanged(object sender, ConfigChangedArgs e)
         {
             if (_isDisposed)
             {

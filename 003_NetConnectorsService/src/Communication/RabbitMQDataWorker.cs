@@ -75,7 +75,7 @@ namespace NetConnectors.Communication
 
         public void Start()
         {
-            ReCreateBrockerReceiver();
+            ReCreateBrokerReceiver();
         }
 
         public void CheckConnection()
@@ -92,7 +92,7 @@ namespace NetConnectors.Communication
                             $"Data receiver is null while checking connection. Creating it back.",
                             ReflectionHelper.GetFullMethodName()
                             );
-                    ReCreateBrockerReceiver();
+                    ReCreateBrokerReceiver();
                 }
                 else if (!_brokerReceiver.IsOpen)
                 {
@@ -101,7 +101,7 @@ namespace NetConnectors.Communication
                             (int)LogLevel.Info,
                             $"Data receiver is not open while checking connection. Creating it back.",
                             ReflectionHelper.GetFullMethodName());
-                    ReCreateBrockerReceiver();
+                    ReCreateBrokerReceiver();
                 }
                 else
                 {
@@ -121,7 +121,7 @@ namespace NetConnectors.Communication
             }
         }
 
-        private void ReCreateBrockerReceiver()
+        private void ReCreateBrokerReceiver()
         {
             if (_isDisposed) return;
 
@@ -393,7 +393,7 @@ namespace NetConnectors.Communication
                 if (isReconnectNeeded || _brokerReceiver == null)
                 {
                     _logManager?.WriteDBLog((int)LogLevel.Info, $"Received new config, reconnect required");
-                    ReCreateBrockerReceiver();
+                    ReCreateBrokerReceiver();
                 }
             }
         }

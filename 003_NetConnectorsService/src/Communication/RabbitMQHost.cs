@@ -37,14 +37,14 @@ namespace NetConnectors.Communication
                 using (ILifetimeScope scope = _container.BeginLifetimeScope())
                 {
                     ILogProvider logProvider = scope.Resolve<ILogProvider>();
-                    foreach (List<IRabbitMQConnectionContext> containers in _dataWorkers.Values)
+                    foreach (List<IRabbitMQConnectionContext> contexts in _dataWorkers.Values)
                     {
-                        // Iterate through the containers and check the connection
-                        foreach (var container in containers)
+                        // Iterate through the contexts and check the connection
+                        foreach (var context in contexts)
                         {
                             try
                             {
-                                container.CheckConnection();
+                                context.CheckConnection();
                             }
                             catch (Exception ex)
                             {
@@ -73,14 +73,14 @@ namespace NetConnectors.Communication
                 if (_disposed) return;
                 if (_dataWorkers != null)
                 {
-                    // Dispose each container in the dataWorkers dictionary
-                    foreach (List<IRabbitMQConnectionContext> containers in _dataWorkers.Values)
+                    // Dispose each context in the dataWorkers dictionary
+                    foreach (List<IRabbitMQConnectionContext> contexts in _dataWorkers.Values)
                     {
                         try
                         {
-                            foreach (var container in containers)
+                            foreach (var context in contexts)
                             {
-                                container.Dispose();
+                                context.Dispose();
                             }
                         }
                         catch (Exception ex)
@@ -122,12 +122,12 @@ namespace NetConnectors.Communication
                     try
                     {
                         string key = config.ReceiveQueueName;
-                        if (existingConnections.TryGetValue(key, out var existingContainerList))
+                        if (existingConnections.TryGetValue(key, out var existingContextList))
                         {
-                            var existingWorker = existingContainerList.FirstOrDefault();
+                            var existingWorker = existingContextList.FirstOrDefault();
                             if (existingWorker != null)
                             {
-                                existingContainerList.Remove(existingWorker);
+                                existingContextList.Remove(existingWorker);
                                 existingWorker.UpdateConfig(config);
                             }
                             else
@@ -141,7 +141,7 @@ namespace NetConnectors.Communication
                             AddContext(config);
                         }
                         // If existingConnections is empty, remove the key from the dictionary
-                        if (existingConnections.TryGetValue(key, out existingContainerList) && existingContainerList.Count == 0)
+                        if (existingConnections.TryGetValue(key, out existingContextList) && existingContextList.Count == 0)
                         {
                             existingConnections.Remove(key);
                         }
@@ -156,22 +156,22 @@ namespace NetConnectors.Communication
                 foreach (var leftover in existingConnections)
                 {
                     string key = leftover.Key;
-                    if (_dataWorkers.TryGetValue(key, out var containerList))
+                    if (_dataWorkers.TryGetValue(key, out var contextList))
                     {
-                        foreach (var container in leftover.Value)
+                        foreach (var context in leftover.Value)
                         {
                             try
                             {
-                                container.Dispose();
+                                context.Dispose();
                             }
                             catch (Exception ex)
                             {
                                 string message = $"Error disposing worker for key {key}: {ex.ToString()}";
                                 logProvider.WriteLog(message, 3, null, null, null);
                             }
-                            containerList.Remove(container);
+                            contextList.Remove(context);
                         }
-                        if (containerList.Count == 0)
+                        if (contextList.Count == 0)
                         {
                             _dataWorkers.Remove(key);
                         }

@@ -7,9 +7,9 @@ namespace NetConnectors.Configuration
     /// <summary>
     /// Represents an object that contains info about runtime config changes
     /// </summary>
-    public class ConfigChnagedArgs : EventArgs
+    public class ConfigChangedArgs : EventArgs
     {
-        public ConfigChnagedArgs(IEnumerable<ConnectionConfig> connectionConfigs)
+        public ConfigChangedArgs(IEnumerable<ConnectionConfig> connectionConfigs)
         {
             ConnectionConfigs = connectionConfigs;
         }

@@ -19,7 +19,7 @@ namespace NetConnectors.Configuration
 
         #region Public events and methods
 
-        public event EventHandler<ConfigChnagedArgs> OnConfigChanged;
+        public event EventHandler<ConfigChangedArgs> OnConfigChanged;
 
         #endregion
 
@@ -343,7 +343,7 @@ namespace NetConnectors.Configuration
                 return;
             }
 
-            var args = new ConfigChnagedArgs(GetConnectionConfigs());
+            var args = new ConfigChangedArgs(GetConnectionConfigs());
 
             OnConfigChanged?.Invoke(this, args);
         }

@@ -7,7 +7,7 @@ namespace NetConnectors.Interfaces
 {
     public interface IConfigManager
     {
-        event EventHandler<ConfigChnagedArgs> OnConfigChanged;
+        event EventHandler<ConfigChangedArgs> OnConfigChanged;
 
         void ManualDispose();
 

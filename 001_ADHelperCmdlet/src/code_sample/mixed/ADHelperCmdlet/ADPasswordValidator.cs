@@ -12,9 +12,9 @@ namespace ADHelperCmdlet
     {
         protected override void ProcessRecord()
         {
-            string toValiateServerAddress = this.CheckModifyServerAddress(this.LDAPServerAddress);
-            string decryedPassword = this.DecryptSecureString(this.Password);
-            this.OperationResult = this.ValidateUserPassword(toValiateServerAddress, this.UserName, decryedPassword);
+            string toValidateServerAddress = this.CheckModifyServerAddress(this.LDAPServerAddress);
+            string decryptedPassword = this.DecryptSecureString(this.Password);
+            this.OperationResult = this.ValidateUserPassword(toValidateServerAddress, this.UserName, decryptedPassword);
 
             if (!this._isTestInstanceRunning)
             {
@@ -47,62 +47,62 @@ namespace ADHelperCmdlet
             }
         }
 
-        internal string CheckModifyServerAddress(string lDAPServerAddress)
+        internal string CheckModifyServerAddress(string ldapServerAddress)
         {
-            if (string.IsNullOrWhiteSpace(lDAPServerAddress))
+            if (string.IsNullOrWhiteSpace(ldapServerAddress))
             {
-                return lDAPServerAddress;
+                return ldapServerAddress;
             }
 
-            string toValiadeServerAddress = lDAPServerAddress.Trim();
+            string toValidateServerAddress = ldapServerAddress.Trim();
 
-            if (toValiadeServerAddress.StartsWith(ADPasswordValidator.LDPAS_Prefix, StringComparison.OrdinalIgnoreCase))
+            if (toValidateServerAddress.StartsWith(ADPasswordValidator.LDAPS_Prefix, StringComparison.OrdinalIgnoreCase))
             {
-                toValiadeServerAddress = toValiadeServerAddress.Remove(0, ADPasswordValidator.LDPAS_Prefix.Length);
-                toValiadeServerAddress = ADPasswordValidator.LDAP_Prefix + toValiadeServerAddress;
+                toValidateServerAddress = toValidateServerAddress.Remove(0, ADPasswordValidator.LDAPS_Prefix.Length);
+                toValidateServerAddress = ADPasswordValidator.LDAP_Prefix + toValidateServerAddress;
                 var portNumberPattern = new Regex(":+(\\d+)$");
-                if (!portNumberPattern.IsMatch(toValiadeServerAddress))
+                if (!portNumberPattern.IsMatch(toValidateServerAddress))
                 {
-                    toValiadeServerAddress += ":636";
+                    toValidateServerAddress += ":636";
                 }
 
                 this.UseTLS = true;
             }
 
-            if (!toValiadeServerAddress.StartsWith(ADPasswordValidator.Valid_FullServerPrefix, StringComparison.Ordinal))
+            if (!toValidateServerAddress.StartsWith(ADPasswordValidator.Valid_FullServerPrefix, StringComparison.Ordinal))
             {
-                if (toValiadeServerAddress.StartsWith(ADPasswordValidator.Valid_FullServerPrefix, StringComparison.OrdinalIgnoreCase))
+                if (toValidateServerAddress.StartsWith(ADPasswordValidator.Valid_FullServerPrefix, StringComparison.OrdinalIgnoreCase))
                 {
-                    toValiadeServerAddress = toValiadeServerAddress.Remove(0, ADPasswordValidator.LDAP_Prefix.Length);
-                    toValiadeServerAddress = ADPasswordValidator.LDAP_Prefix + toValiadeServerAddress;
+                    toValidateServerAddress = toValidateServerAddress.Remove(0, ADPasswordValidator.LDAP_Prefix.Length);
+                    toValidateServerAddress = ADPasswordValidator.LDAP_Prefix + toValidateServerAddress;
                 }
                 else
                 {
-                    toValiadeServerAddress = ADPasswordValidator.Valid_FullServerPrefix + toValiadeServerAddress;
+                    toValidateServerAddress = ADPasswordValidator.Valid_FullServerPrefix + toValidateServerAddress;
                 }
             }
 
-            return toValiadeServerAddress;
+            return toValidateServerAddress;
         }
 
-        internal bool ValidateUserPassword(string serverAddress, string username, string passwrod)
+        internal bool ValidateUserPassword(string serverAddress, string username, string password)
         {
             try
             {
-                DirectoryEntry directoryEntity;
+                DirectoryEntry directoryEntry;
 
                 if (this.UseTLS || serverAddress.EndsWith(":636"))
                 {
-                    directoryEntity = new DirectoryEntry(serverAddress, username, passwrod, AuthenticationTypes.Secure | AuthenticationTypes.Encryption);
+                    directoryEntry = new DirectoryEntry(serverAddress, username, password, AuthenticationTypes.Secure | AuthenticationTypes.Encryption);
                 }
                 else
                 {
-                    directoryEntity = new DirectoryEntry(serverAddress, username, passwrod);
+                    directoryEntry = new DirectoryEntry(serverAddress, username, password);
                 }
 
-                using (directoryEntity)
+                using (directoryEntry)
                 {
-                    object nativeObject = directoryEntity.NativeObject;
+                    object nativeObject = directoryEntry.NativeObject;
                 }
 
                 return true;
@@ -135,7 +135,7 @@ namespace ADHelperCmdlet
 
         private bool UseTLS;
 
-        private const string LDPAS_Prefix = "LDAPS";
+        private const string LDAPS_Prefix = "LDAPS";
 
         private const string LDAP_Prefix = "LDAP";
 

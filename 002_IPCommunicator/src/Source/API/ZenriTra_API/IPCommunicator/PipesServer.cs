@@ -40,10 +40,10 @@ namespace IPCommunicator
 
         private void SendResponse(NamedPipeServerStream namedPipeServer, MessageInfo response)
         {
-            string buffer = JsonConvert.SerializeObject(response);
-            var test = Encoding.UTF8.GetBytes(buffer);
+            string message = JsonConvert.SerializeObject(response);
+            byte[] buffer = Encoding.UTF8.GetBytes(message);
 
-            namedPipeServer.Write(test, 0, test.Length);
+            namedPipeServer.Write(buffer, 0, buffer.Length);
         }
     }
 }

@@ -2,7 +2,7 @@ using CryptCmdlet.Interfaces;
 
 namespace CryptCmdlet.Workers
 {
-    public class DPAIPWorker : ICryptoWorker
+    public class DPAPIWorker : ICryptoWorker
     {
     }
 }
