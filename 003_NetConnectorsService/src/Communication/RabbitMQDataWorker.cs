@@ -181,7 +181,7 @@ namespace NetConnectors.Communication
             _logManager?.WriteDBLog((int)LogLevel.Info, $"Receive message, receiver type Broker ");
             await ExecuteRequest(e);
 
-            if (string.Equals("SEARCH", e.Operation))
+            if (string.Equals(Constants.Operations.Search, e.Operation))
             {
                 GC.Collect(GC.MaxGeneration);
                 _logManager.WriteDBLog((int)LogLevel.Info, $"Call GC manualy after search operation");
@@ -311,7 +311,7 @@ namespace NetConnectors.Communication
 
                         var responseSender = _container.Resolve<IResponseSender>();
                         responseSender.LogResponse = true;
-                        if (string.Equals(iPHeaderParams.ConnectorOperation, "SEARCH", StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(iPHeaderParams.ConnectorOperation, Constants.Operations.Search, StringComparison.OrdinalIgnoreCase))
                         {
                             responseSender.LogResponse = _rabbitMQConnectionParams.LogSearchResponses;
                         }

@@ -1,7 +1,9 @@
 using Autofac;
 using NetConnectors.Communication.Interfaces;
+using NetConnectors.Helpers;
 using NetConnectors.Interfaces;
 using RabbitMQOperator.Entities;
+using SharedModels.Enums;
 using SharedModels.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -49,7 +51,7 @@ namespace NetConnectors.Communication
                             catch (Exception ex)
                             {
                                 string message = $"Error checking connection for worker: {ex.ToString()}";
-                                logProvider.WriteLog(message, 3, null, null, null);
+                                logProvider.WriteLog(message, LogLevel.Error.ToInt32(), null, null, null);
                             }
                         }
                     }
@@ -91,7 +93,7 @@ namespace NetConnectors.Communication
                                 {
                                     ILogProvider logProvider = scope.Resolve<ILogProvider>();
                                     string message = $"Error disposing worker: {ex.ToString()}";
-                                    logProvider.WriteLog(message, 3, null, null, null);
+                                    logProvider.WriteLog(message, LogLevel.Error.ToInt32(), null, null, null);
                                 }
                             }
                             catch (Exception) { }
@@ -149,7 +151,7 @@ namespace NetConnectors.Communication
                     catch (Exception ex)
                     {
                         string message = $"Error processing connection parameters: {ex.ToString()}";
-                        logProvider.WriteLog(message, 3, null, null, null);
+                        logProvider.WriteLog(message, LogLevel.Error.ToInt32(), null, null, null);
                     }
                 }
                 // At this point removes ALL not processed connections
@@ -167,7 +169,7 @@ namespace NetConnectors.Communication
                             catch (Exception ex)
                             {
                                 string message = $"Error disposing worker for key {key}: {ex.ToString()}";
-                                logProvider.WriteLog(message, 3, null, null, null);
+                                logProvider.WriteLog(message, LogLevel.Error.ToInt32(), null, null, null);
                             }
                             contextList.Remove(context);
                         }

@@ -1,8 +1,10 @@
 using Autofac;
 using LogCmdlet.API.Interfaces;
 using NetConnectors.Communication.Interfaces;
+using NetConnectors.Helpers;
 using NetConnectors.Interfaces;
 using RabbitMQOperator.Entities;
+using SharedModels.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,9 +28,9 @@ namespace NetConnectors.Communication
         {
             _container = container ?? throw new ArgumentNullException(nameof(container), $"Container cannot be null at RabbitMQ manager initialization");
             _logManager = container.Resolve<LogCmdlet.API.Interfaces.ILogManager>();
-            _logManager.WriteDBLog(0, $"Starting RabbitMQManager initialization", null, null, null);
+            _logManager.WriteDBLog(LogLevel.Debug.ToInt32(), $"Starting RabbitMQManager initialization", null, null, null);
             _rabbitMQHostBuilder = _container.Resolve<IRabbitMQHostBuilder>();
-            _logManager.WriteDBLog(0, $"RabbitMQManager initialization complete", null, null, null);
+            _logManager.WriteDBLog(LogLevel.Debug.ToInt32(), $"RabbitMQManager initialization complete", null, null, null);
         }
 
         public void UpdateConnections(IEnumerable<RabbitMQConnectionParams> connectionParams)
@@ -97,7 +99,7 @@ namespace NetConnectors.Communication
                     }
                     catch (Exception ex)
                     {
-                        _logManager.WriteDBLog(3, $"Error checking connection for RabbitMQ host {host.Host}: {ex.Message}", null, null, null);
+                        _logManager.WriteDBLog(LogLevel.Error.ToInt32(), $"Error checking connection for RabbitMQ host {host.Host}: {ex.Message}", null, null, null);
                     }
                 }
             }

@@ -25,9 +25,7 @@ namespace NetConnectors.Configuration
 
         public ConfigManager(IContainer container)
         {
-            _container = container != null
-                ? container
-                : throw new ArgumentNullException(nameof(container));
+            _container = container ?? throw new ArgumentNullException(nameof(container));
             _configInstance = _container.Resolve<Configurator<ConfigInstance>>();
 
             Init();
@@ -106,7 +104,7 @@ namespace NetConnectors.Configuration
                         (ushort)port, vHost, isTLSEnabled, isRabbitMQEnabled, isSaveRequestEnabled,
                         logSearchResponses, receiveQueueName, responseQueueName, queueType, (ushort)consumerConcurrency,
                         (ushort)flushTimeout, isStatusLogEnabled, 
-                        logLevel, connectorName, executionTimeout, fileLogSize, (uint)searchResponseBatchSize, runnerPath, disableHealthcheck, securedAttributes);
+                        logLevel, connectorName, executionTimeout, fileLogSize, searchResponseBatchSize, runnerPath, disableHealthcheck, securedAttributes);
 
                     configEntities.Add(configEntity);
                 }

@@ -50,8 +50,7 @@ namespace IPCommunicator
 
                         SendMessage(namedPipeClient, message);
 
-                        MessageInfo result = _jsonReader.Read<MessageInfo>(namedPipeClient);
-                        return result;
+                        return _jsonReader.Read<MessageInfo>(namedPipeClient);
                     }
 
                     return null;
