@@ -7,7 +7,8 @@ namespace NetConnectors.Helpers
 	{
 		public string GetCurrentTimeString()
 		{
-			return DateTime.Now.ToString("yyyy-MM-dd'T'HH\\:mm\\:ss.fffzzz");
+			DateTimeOffset now = DateTimeOffset.Now;
+			return now.ToString("yyyy-MM-dd'T'HH\\:mm\\:ss.fffzz") + now.Offset.ToString("mm");
 		}
 	}
 }
